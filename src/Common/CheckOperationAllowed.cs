@@ -4,11 +4,9 @@ namespace ATV32SystemServices.Common
     using System.Text;
     using System.Xml;
     using ArchitectureLayer;
-    using ArchitectureLayer.Diagnostics;
     using ArchitectureLayer.Services;
     using DD.FM.Architecture;
     using DD.ProtMgr.Architecture;
-    using DD.SD.Architecture;
     using DD.SysDev.Architecture;
     using ParametersManager.Architecture;
     using ParametersManager.Valorizations.Attributes;

@@ -9,9 +9,7 @@ using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Parameters;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Model;
-using ParametersManager.Valorizations.Properties;
 using ParametersManager.Valorizations.Configurations;
-using SystemMsg;
 
 namespace ATV32SystemServices.DataToPrint
 {

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Text;
 using ArchitectureLayer.Architecture.Attributes;
-using CommunicationServicesManager.CommunicationService;
 using ParametersManager.Valorizations.Attributes;
 using DD.SysDev.Architecture;
 

@@ -4,7 +4,6 @@ using DD.FM.Architecture;
 using DD.ProtMgr.Architecture;
 using DD.SysDev.Architecture;
 using Kernel.Library.Architecture;
-using ParametersManager.Description.Attributes;
 using ParametersManager.Valorizations.Attributes;
 using System;
 using System.Collections.Generic;

@@ -2,10 +2,7 @@ using System;
 using System.Text;
 using DD.SysDev.Architecture;
 using ParametersManager.Valorizations.Attributes;
-using ParametersManager.Arguments;
 using DD.SysDev.System;
-using CommunicationServicesManager.CommunicationService;
-using Utilities;
 using System.Windows.Forms;
 
 namespace ATV32SystemServices.Identification

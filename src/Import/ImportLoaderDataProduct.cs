@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Serialization;
 using ArchitectureLayer.Architecture.Attributes;
-using ArchitectureLayer.HMI;
 using ArchitectureLayer.Services;
 using DD.SysDev.Architecture;
 using DD.SysDev.Communication;

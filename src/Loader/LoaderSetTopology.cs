@@ -17,9 +17,7 @@ using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Configurations;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Parameters;
-using ParametersManager.Valorizations.Properties;
 using ParametersManager.Valorizations.Model;
-using SystemMsg;
 
 namespace ATV32SystemServices.Loader
 {
