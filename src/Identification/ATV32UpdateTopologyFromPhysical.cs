@@ -43,12 +43,12 @@ namespace ATV32SystemServices.Identification
         private string pathOfDriveIdentification;
 
 
-        private const string PATH_CURRENT_DRIVE_IDENTIFICATION = "MDL#Topology|CFG#Drive_Current|" + 
+        private const string PATH_CURRENT_DRIVE_IDENTIFICATION = "MDL#Topology|CFG#System_Current|CFG#Drive_Current|" + 
                                                                 "PRM#Drive_Identification|";
 
 
 
-        private const string PATH_TEMP_DRIVE_IDENTIFICATION = "MDL#Topology|CFG#Drive_Temp|" + 
+        private const string PATH_TEMP_DRIVE_IDENTIFICATION = "MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|" + 
                                                                "PRM#Drive_Identification|";
 
 

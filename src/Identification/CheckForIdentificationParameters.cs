@@ -40,7 +40,8 @@ namespace ATV32SystemServices.Identification
         #region Register Address
         /// <summary>
         /// This is the first identification register. It is advanced by one after each word
-        /// written, so the 18 words of the block land on consecutive registers.
+        /// written, so the 18 words of the block land on consecutive registers, and set back
+        /// once the block is written.
         /// </summary>
         private uint startAddress=0xCF8;
         private ushort nbRegisters=0x10;
@@ -221,6 +222,7 @@ namespace ATV32SystemServices.Identification
                                                     Thread.Sleep(100);
                                                     ++startAddress;
                                                 }
+                                                startAddress -= (uint)updateValues.Count;
 
                                                 msbByteOfTP = GetMostSignificantByte(RPValue);
                                                 lsbByteOfTP = GetLeastSignificantByte(RPValue);
