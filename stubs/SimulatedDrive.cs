@@ -32,7 +32,7 @@ namespace HostStandIn
     /// A drive behind the protocols manager. Register values and identification objects come from a
     /// drive file:
     /// &lt;Drive online="true" protocol="59629a40-285f-11db-a98b-0800200c9a66" address="1"&gt;
-    ///   &lt;Status word="0x0000" velocity="0"/&gt;
+    ///   &lt;Status word="0x0000" velocity="0"/&gt;  (with no Status the drive holds no status word)
     ///   &lt;Object id="0x01" text="ATV32H075N4"/&gt;  &lt;Object id="0x80" words="0x0009 ..."/&gt;
     ///   &lt;Register address="7121" value="0"/&gt;  &lt;Registers start="0xC80" words="3 8 ..."/&gt;
     ///   &lt;Registers start="0xCF8" text="two characters a register"/&gt;
@@ -62,7 +62,8 @@ namespace HostStandIn
         /// <summary>The address the connection uses: a number, or an IP text for Modbus TCP.</summary>
         public string Address { get; set; }
 
-        public uint StatusWord { get; set; }
+        /// <summary>The status word; null when the drive holds none.</summary>
+        public uint? StatusWord { get; set; }
 
         public uint Velocity { get; set; }
 
@@ -221,7 +222,7 @@ namespace HostStandIn
                         return new object[] { true, addresses.Select(a => (object)new object[] { a, Registers[a] }).ToArray() };
                     }
                 case "UpdateStatusAndVelocity":
-                    return new object[] { true, new object[] { StatusWord, Velocity } };
+                    return StatusWord == null ? failed : new object[] { true, new object[] { StatusWord.Value, Velocity } };
                 default:
                     return failed;
             }
