@@ -84,10 +84,9 @@ namespace ATV32SystemServices.Loader
             Dictionary<string, IExtendedAttribute> subFiles = ((IParameter)device.ParametersManager.GetElement(_ConfigFilesList)).GetAttributes();
             if (subFiles != null)
             {
-                string storageVersion = string.Empty;
-
                 foreach (IAttribute subFile in subFiles.Values)
                 {
+                    string storageVersion = string.Empty;
                     // V1 is checked before V2, so a file present under both versions is exported
                     // from V1.
                     if (configModel.FileExists(subFile.AsString(), _ConfigFile1Version)) { storageVersion = _ConfigFile1Version; }

@@ -69,12 +69,11 @@ namespace ATV32SystemServices.Loader
             // only after the last file is written.
             deviceParameterManager.DisableConsistency();
 
-            string version = string.Empty;
-
             foreach (LoaderConfigWrapper config in imDevice.Configuration)
             {
                 foreach (KeyValuePair<string, string> configFile in config.ConfigFiles)
                 {
+                    string version = string.Empty;
                     // Write config files
                     if (deviceModel.FileExists(configFile.Key, _ConfigFile1Version)) { version = _ConfigFile1Version; }
                     else if (deviceModel.FileExists(configFile.Key, _ConfigFile2Version)) { version = _ConfigFile2Version; }
