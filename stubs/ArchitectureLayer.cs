@@ -48,7 +48,6 @@ namespace ArchitectureLayer.Services
 
     public enum ErrorLevel
     {
-        Information,
         Warning,
         Error,
         WARNING = Warning

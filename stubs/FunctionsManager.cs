@@ -121,9 +121,7 @@ namespace GUILibraryInterfaces.Common
     {
         public enum OperationValue
         {
-            None,
-            Equal,
-            NotEqual
+            None
         }
 
         public string AttributeName { get; set; }
