@@ -104,6 +104,19 @@ namespace ATV32SystemServices.Tests
             Assert.Empty(host.FunctionManager.Dialogs);
         }
 
+        [Fact]
+        public void LoaderSetTopologyStopsAtAWordThatHasOnlyItsHighByte()
+        {
+            Host host = TestHost.Build();
+            host.SystemDevice.ExtraDataParametersManager.GetAttribute(CurrentUC).ChangeFrom(this, "EditAction");
+
+            object[] reply = host.SystemDevice.ExecuteSynchronousDeviceService("LoaderSetTopology", Structure("030802", "000300"));
+
+            Assert.Equal(new object[] { true }, reply);
+            Assert.Equal("EditAction", Extra(host, CurrentUC));
+            Assert.Equal(new[] { "3", "0", "0" }, new[] { "Drive_NCVfromLoader", "Drive_VCALfromLoader", "Drive_PN0" }.Select(a => Value(host, Temp + a)));
+        }
+
         [Theory]
         [InlineData("1", "9")]
         [InlineData("0", "12")]

@@ -258,7 +258,7 @@ namespace ATV32SystemServices.Loader
 
             for (int i = 0; i < _CompatAttributes.Length; i++)
             {
-                if ((i * 2) + 1 > compatData.Length)
+                if ((i * 2) + 1 >= compatData.Length)
                 {
                     break;
                 }
