@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Resources;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using ATV32SystemServices.Common;
 using ATV32SystemServices.Loader;
@@ -10,7 +11,6 @@ using HostStandIn;
 using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Attributes;
 using Xunit;
-using FaultChoice = ATV32SystemServices.Common.DriveInFaultDialogBox.DriveInFaultAskToContinueDialogBox.ResultDialogBox;
 
 namespace ATV32SystemServices.Tests
 {
@@ -73,18 +73,27 @@ namespace ATV32SystemServices.Tests
         [InlineData("Download", "3")]
         public void FaultDialogStopRefuses(string operation, string lft)
         {
-            Host host = TestHost.Build(InFault(lft), answers: Answer(FaultChoice.Stop));
+            Host host = TestHost.Build(InFault(lft));
 
-            Assert.Equal(new object[] { false }, Check(host, operation));
+            Assert.Equal(new object[] { false }, Check(host, operation, "Stop"));
             Assert.Equal(new[] { "DriveInFaultAskToContinueDialogBox" }, host.FunctionManager.Dialogs.Select(d => d.Key));
+        }
+
+        [Fact]
+        public void FaultDialogClosedWithoutAClickRefuses()
+        {
+            Host host = TestHost.Build(InFault("3"));
+
+            Assert.Equal(new object[] { false }, TestHost.OnWindow(window => window.Close(), () => Check(host, "Upload")));
+            Assert.Empty(host.Drive.Writes);
         }
 
         [Fact]
         public void FaultDialogResetWritesFactorySettingsAndAllows()
         {
-            Host host = TestHost.Build(InFault("77"), answers: Answer(FaultChoice.ResetToFactorySettings));
+            Host host = TestHost.Build(InFault("77"));
 
-            Assert.Equal(new object[] { true }, Check(host, "Upload"));
+            Assert.Equal(new object[] { true }, Check(host, "Upload", "Reset to factory settings"));
             Assert.Equal(new[] { new KeyValuePair<uint, ushort>(8002, 64) }, host.Drive.Writes);
         }
 
@@ -93,18 +102,25 @@ namespace ATV32SystemServices.Tests
         {
             XDocument drive = InFault("3");
             Register(drive.Root, "8002").Remove();
-            Host host = TestHost.Build(drive, answers: Answer(FaultChoice.ResetToFactorySettings));
+            Host host = TestHost.Build(drive);
 
-            Assert.Equal(new object[] { false }, Check(host, "Connect"));
+            Assert.Equal(new object[] { false }, Check(host, "Connect", "Reset to factory settings"));
             Assert.Equal(new[] { Text("ERROR_RESET_TO_FACTORY_SETTINGS") }, host.ServicesManager.Errors);
         }
 
         [Fact]
-        public void FaultDialogContinueAllows()
+        public void FaultDialogShowsTheQuestionAndContinueAllows()
         {
-            Host host = TestHost.Build(InFault("3"), answers: Answer(FaultChoice.Continue));
+            Host host = TestHost.Build(InFault("3"));
 
-            Assert.Equal(new object[] { true }, Check(host, "Download"));
+            object[] reply = TestHost.OnWindow(window =>
+            {
+                Assert.Equal("The drive is in fault. How do you want to go on?", TestHost.Controls(window).OfType<Label>().Single().Text);
+                Assert.Equal(new[] { "Stop", "Reset to factory settings", "Continue" }, TestHost.Controls(window).OfType<Button>().Select(b => b.Text));
+                TestHost.Click(window, "Continue");
+            }, () => Check(host, "Download"));
+
+            Assert.Equal(new object[] { true }, reply);
             Assert.Single(host.FunctionManager.Dialogs);
             Assert.Empty(host.Drive.Writes);
         }
@@ -210,6 +226,12 @@ namespace ATV32SystemServices.Tests
             return host.SystemDevice.ExecuteSynchronousDeviceService("CheckOperationAllowed", operation);
         }
 
+        /// <summary>Checks the operation, clicking the button of the drive-in-fault dialog it shows.</summary>
+        private static object[] Check(Host host, string operation, string button)
+        {
+            return TestHost.OnWindow(window => TestHost.Click(window, button), () => Check(host, operation));
+        }
+
         private static XDocument Sample(Action<XElement> change)
         {
             XDocument drive = TestHost.SampleDrive();
@@ -234,11 +256,6 @@ namespace ATV32SystemServices.Tests
         private static XElement Registers(XElement drive, string start)
         {
             return drive.Elements("Registers").Single(r => (string)r.Attribute("start") == start);
-        }
-
-        private static string Answer(FaultChoice choice)
-        {
-            return ((int)choice).ToString(CultureInfo.InvariantCulture);
         }
 
         private static IEnumerable<object> ErrorPanels(Host host)

@@ -113,10 +113,10 @@ namespace ATV32SystemServices.Tests
             object[] reply = Confirm(DialogBoxStyle.OkCancel, window =>
             {
                 Assert.Equal("Title", window.Text);
-                Assert.Equal(new[] { "line 1", "line 2" }, Controls(window).OfType<Label>().Select(l => l.Text).OrderBy(t => t));
-                Assert.NotNull(Controls(window).OfType<PictureBox>().Single().Image);
-                Assert.Equal(new[] { "Cancel", "Ok" }, Controls(window).OfType<Button>().Select(b => b.Text).OrderBy(t => t));
-                Click(window, "Ok");
+                Assert.Equal(new[] { "line 1", "line 2" }, TestHost.Controls(window).OfType<Label>().Select(l => l.Text).OrderBy(t => t));
+                Assert.NotNull(TestHost.Controls(window).OfType<PictureBox>().Single().Image);
+                Assert.Equal(new[] { "Cancel", "Ok" }, TestHost.Controls(window).OfType<Button>().Select(b => b.Text).OrderBy(t => t));
+                TestHost.Click(window, "Ok");
             });
 
             Assert.Equal(new object[] { DialogBoxResult.Ok }, reply);
@@ -125,7 +125,7 @@ namespace ATV32SystemServices.Tests
         [Fact]
         public void ConfirmationGivesTheNumberOfAnotherButton()
         {
-            object[] reply = Confirm(DialogBoxStyle.YesNoCancel, window => Click(window, "No"));
+            object[] reply = Confirm(DialogBoxStyle.YesNoCancel, window => TestHost.Click(window, "No"));
 
             Assert.Equal(new object[] { (int)DialogBoxResult.No }, reply);
         }
@@ -140,48 +140,15 @@ namespace ATV32SystemServices.Tests
 
         /// <summary>
         /// Shows the confirmation dialog through the function manager; <paramref name="act"/> runs on
-        /// the open window from a timer tick inside the modal loop.
+        /// the open window.
         /// </summary>
         private static object[] Confirm(DialogBoxStyle style, Action<Form> act)
         {
             Host host = TestHost.Build();
-            Exception failure = null;
-            using (Timer timer = new Timer { Interval = 200 })
-            {
-                timer.Tick += (sender, e) =>
-                {
-                    timer.Stop();
-                    Form window = Application.OpenForms.Cast<Form>().Last();
-                    try
-                    {
-                        act(window);
-                    }
-                    catch (Exception ex)
-                    {
-                        failure = ex;
-                        window.Close();
-                    }
-                };
-                timer.Start();
-                object[] reply = host.FunctionManager.DisplayComplexDialogBox("ServiceAuthorizationAttentionMessageBox",
-                    new List<string> { "line 1", "line 2" }, style, "Title");
-                if (failure != null)
-                {
-                    throw failure;
-                }
-                Assert.Equal("ServiceAuthorizationAttentionMessageBox", host.FunctionManager.Dialogs.Single().Key);
-                return reply;
-            }
-        }
-
-        private static IEnumerable<Control> Controls(Control parent)
-        {
-            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
-        }
-
-        private static void Click(Form window, string text)
-        {
-            Controls(window).OfType<Button>().Single(b => b.Text == text).PerformClick();
+            object[] reply = TestHost.OnWindow(act, () => host.FunctionManager.DisplayComplexDialogBox("ServiceAuthorizationAttentionMessageBox",
+                new List<string> { "line 1", "line 2" }, style, "Title"));
+            Assert.Equal("ServiceAuthorizationAttentionMessageBox", host.FunctionManager.Dialogs.Single().Key);
+            return reply;
         }
 
         private class CurrentControlParameters : SynchronousService

@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using ATV32SystemServices.Loader;
 using HostStandIn;
@@ -6,7 +10,8 @@ using HostStandIn;
 namespace ATV32SystemServices.Tests
 {
     /// <summary>
-    /// Builds the host around the plug-in on the sample drive, or on a changed copy of it.
+    /// Builds the host around the plug-in on the sample drive, or on a changed copy of it, and acts
+    /// on the windows of the dialogs it shows.
     /// </summary>
     public static class TestHost
     {
@@ -22,6 +27,49 @@ namespace ATV32SystemServices.Tests
             Host host = Host.Build(typeof(LoaderGetProtocolID).Assembly, file, projectExists, new StringReader(answers), new StringWriter());
             File.Delete(file);
             return host;
+        }
+
+        /// <summary>
+        /// Runs <paramref name="show"/>; <paramref name="act"/> runs on the window it opens, from a
+        /// timer tick inside the modal loop of this thread.
+        /// </summary>
+        public static object[] OnWindow(Action<Form> act, Func<object[]> show)
+        {
+            Exception failure = null;
+            using (Timer timer = new Timer { Interval = 200 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    timer.Stop();
+                    Form window = Application.OpenForms.Cast<Form>().Last(f => !f.InvokeRequired);
+                    try
+                    {
+                        act(window);
+                    }
+                    catch (Exception ex)
+                    {
+                        failure = ex;
+                        window.Close();
+                    }
+                };
+                timer.Start();
+                object[] reply = show();
+                if (failure != null)
+                {
+                    throw failure;
+                }
+                return reply;
+            }
+        }
+
+        public static IEnumerable<Control> Controls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+        }
+
+        public static void Click(Form window, string text)
+        {
+            Controls(window).OfType<Button>().Single(b => b.Text == text).PerformClick();
         }
     }
 }
