@@ -40,8 +40,12 @@ namespace ATV32SystemServices.Tests
             {
                 timer.Tick += (sender, e) =>
                 {
+                    Form window = Application.OpenForms.Cast<Form>().LastOrDefault(f => !f.InvokeRequired);
+                    if (window == null)
+                    {
+                        return;
+                    }
                     timer.Stop();
-                    Form window = Application.OpenForms.Cast<Form>().Last(f => !f.InvokeRequired);
                     try
                     {
                         act(window);
