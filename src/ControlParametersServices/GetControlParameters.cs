@@ -88,7 +88,7 @@ namespace ATV32SystemServices.ControlParametersServices
                         {
                             dtmTagString = dtmTagString.Remove(numberOfCharactersToDisplay);
                         }
-                        controlParametersXmlTemplate = string.Format(controlParametersXmlTemplate, dtmTagString);
+                        controlParametersXmlTemplate = string.Format(controlParametersXmlTemplate, System.Security.SecurityElement.Escape(dtmTagString));
                     }
                 }
                 else

@@ -30,7 +30,7 @@ namespace ATV32SystemServices.Download
         /// <summary>
         /// Current requested service.
         /// </summary>
-        private string serviceId;
+        private string serviceId = DOWNLOAD_DRIVE_SERVICE_ID;
 
         /// <summary>
         /// Constructor
@@ -48,8 +48,8 @@ namespace ATV32SystemServices.Download
         public override bool BeforeRun(params object[] arguments)
         {
             bool beforeRun = base.BeforeRun(arguments);
-            // When the attribute is null, serviceId keeps its earlier value, which is null on the
-            // first run.
+            // When the attribute is null, serviceId keeps its earlier value, which is the full
+            // download on the first run.
             if (isStandardModeAttr != null)
             {
                 // A case-insensitive "YES" selects the basic download; any other value selects the

@@ -91,7 +91,7 @@ namespace ATV32SystemServices.Export
 
             foreach (IDeviceBrick child in deviceBrick.SubDevices.Values)
             {
-                result |= CanExportDevice(child, arguments);
+                result &= CanExportDevice(child, arguments);
             }
 
             // A device without DeviceCanExportService counts as allowing export. With the service,
@@ -127,7 +127,7 @@ namespace ATV32SystemServices.Export
 
             foreach (IDeviceBrick child in deviceBrick.SubDevices.Values)
             {
-                result |= CanExportDevice(child, arguments);
+                result &= AfterExportDevice(child, arguments);
             }
 
             if (result && deviceBrick.SynchronousServiceExists(DEVICE_AFTER_EXPORT_SERVICE_ID))

@@ -402,7 +402,7 @@ namespace ATV32SystemServices.Identification
             }
             else
             {
-                Trace.WriteLineIf(firmwareCompat != null, " firmwareCompat : " + firmwareCompat.AsString());
+                Trace.WriteLineIf(firmwareCompat != null, " firmwareCompat : " + firmwareCompat?.AsString());
                 // Compatibility mode goes on only for the two project-creation use cases. Any
                 // other use case returns false, and that fails the whole update.
                 if ((firmwareCompat != null) && ((firmwareCompat.AsString().EndsWith("CreateProjectOnlineAction")) || (firmwareCompat.AsString().EndsWith("LoadFromDeviceCreateProjectAction"))))

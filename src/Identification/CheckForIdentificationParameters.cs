@@ -129,10 +129,10 @@ namespace ATV32SystemServices.Identification
                             {
                                 // Element 1 of each pair is the register value.
                                 object valToConvert = ((object[])resultArray1[index])[1];
-                                // "X" gives no leading zeros, so 0x5363 becomes "5363" but 0x0041
-                                // becomes "41". The concatenated string is then decoded two digits
+                                // "X4" keeps the leading zeros, so 0x5363 becomes "5363" and 0x0041
+                                // becomes "0041". The concatenated string is then decoded two digits
                                 // at a time.
-                                hexStringList.Add((Convert.ToUInt32(valToConvert)).ToString("X"));
+                                hexStringList.Add((Convert.ToUInt32(valToConvert)).ToString("X4"));
                             }
                             foreach (string str in hexStringList)
                             {
@@ -185,10 +185,11 @@ namespace ATV32SystemServices.Identification
                                         List<ushort> updateValues = UpdatePCNStringBasedOnVendorName(identificationValue, vendorNameString, matchedReference.ToUpperInvariant());
                                         object[] confirmForUpdate = this.device.functionManager.DisplayComplexDialogBoxNoBorder(WARNING_SCREEN);
 
-                                        // A null dialog result returns with results[0] still true
-                                        // from the vendor detection, and nothing is written.
+                                        // A null dialog result returns false, and nothing is
+                                        // written.
                                         if (confirmForUpdate == null)
                                         {
+                                            results[0] = false;
                                             return results;
                                         }
                                         if ((int)confirmForUpdate[0] == 0)
@@ -218,7 +219,7 @@ namespace ATV32SystemServices.Identification
                                                     // between writes is kept for every word.
                                                     writeToModeTPResult = protocolsManager.ExecuteCommunicationService(WRITE_PARAMETER_SERVICE, new object[] { this.startAddress,
                                                     nbObject, new byte[] { msbByte, lsbByte }, destinationAddress, portId, actionId });
-                                                    Trace.WriteLine("Address Written : "+ this.startAddress +"Value written : "+updateValue +" Write Result = " + writeToModeTPResult[0]);
+                                                    Trace.WriteLine("Address Written : "+ this.startAddress +"Value written : "+updateValue +" Write Result = " + writeToModeTPResult?[0]);
                                                     Thread.Sleep(100);
                                                     ++startAddress;
                                                 }
@@ -238,7 +239,8 @@ namespace ATV32SystemServices.Identification
                                                 object[] displayResult = this.device.functionManager.DisplayComplexDialogBox(RESULT_DIALOG);
                                                 if (displayResult != null)
                                                 {
-                                                    if ((int)displayResult[0] == 0)
+                                                    // A failed RP write fails the correction too.
+                                                    if ((int)displayResult[0] == 0 || writeToModeTPResult == null)
                                                     {
                                                         results[0] = false;
                                                     }

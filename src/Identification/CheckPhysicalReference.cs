@@ -315,7 +315,7 @@ namespace ATV32SystemServices.Identification
             }
             string fullDeviceTypeName = string.Empty;
             ushort[] RDPMTData = this.transfertCompatibility.GetDriveCompatibilityDatas();
-            if (RDPMTData != null && RDPMTData.Length > 3)
+            if (RDPMTData != null && RDPMTData.Length > 7)
             {
                 for (ushort counter = 0; counter < 3; counter++)
                 {

@@ -249,13 +249,17 @@ namespace ATV32SystemServices.Identification
         /// <summary>
         /// Uses the highest supported value from the model. An entry that does not parse counts as
         /// 0. It is accepted if it is &gt;= drive word 13, accepted in DRIVE_SUP downgraded mode if
-        /// it is &gt;= word 14, and otherwise error 1014 is shown and false returned.
+        /// it is &gt;= word 14, and otherwise error 1014 is shown and false returned. It resets the
+        /// downgraded flag and mode to false/NONE first so no earlier result survives.
         /// </summary>
         private bool TestListOfVGPSupported(ushort[] driveCompatData)
         {
             bool res = false;
             ushort currentVGP = 0;
             ushort vgpValue;
+            ParametersManagerBrick extraData = kernel.ElementsProvider.GetElement<ParametersManagerBrick>(EXTRADATAPM);
+            ((IAttribute)extraData.GetElement(DOWNGRADEDCOMPATH)).ChangeFrom(this, false);
+            ((IAttribute)extraData.GetElement(DOWNGRADEDMODEPATH)).ChangeFromString(this, _NONE_MODE);
             List<string> deviceSupportedVGPList = (List<string>)deviceBrick.ParametersManager.GetAttribute(SUPPORTED_VGP).AsObject();
             foreach (string vgp in deviceSupportedVGPList)
             {

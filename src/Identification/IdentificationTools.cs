@@ -150,10 +150,10 @@ namespace ATV32SystemServices.Identification
         /// <returns>Firmware Version</returns>
         public string GetDriveVersion()
         {
-            // GetUShortValues falls back to a one-element array, so VSPE_INDEX (2) throws
-            // IndexOutOfRangeException when the read fails or returns fewer than three words.
+            // GetUShortValues falls back to a one-element array, so when the read fails or returns
+            // fewer than three words there is no VSPE_INDEX (2) word and the version is empty.
             UInt16[] identificationIntValues = GetUShortValues(DRIVE_SERIAL_NUMBER_ADDRESS);
-            return FormatVersionToString(identificationIntValues[VSPE_INDEX]);
+            return identificationIntValues.Length > VSPE_INDEX ? FormatVersionToString(identificationIntValues[VSPE_INDEX]) : string.Empty;
         }
 
         /// <summary>

@@ -187,7 +187,7 @@ namespace ATV32SystemServices.Import
 
             foreach (IDeviceBrick child in deviceBrick.SubDevices.Values)
             {
-                result |= CanImportDevice(child, arguments);
+                result &= CanImportDevice(child, arguments);
             }
 
             // A device lacking DeviceCanImportService allows import. With the service, only a
@@ -223,7 +223,7 @@ namespace ATV32SystemServices.Import
 
             foreach (IDeviceBrick child in deviceBrick.SubDevices.Values)
             {
-                result |= CanImportDevice(child, arguments);
+                result &= AfterImportDevice(child, arguments);
             }
 
             if (result && deviceBrick.SynchronousServiceExists(DEVICE_AFTER_IMPORT_SERVICE_ID))

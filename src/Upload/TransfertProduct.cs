@@ -88,8 +88,8 @@ namespace ATV32SystemServices.Upload
         public override bool BeforeRun(params object[] arguments)
         {
             // Walks Topology, System_Current, Drive_Current and Drive_Identification down to the
-            // live mode attribute. Derived code treats a null result as a case where no upload
-            // variant is chosen.
+            // live mode attribute. When the result is null, derived code keeps its earlier choice,
+            // the full transfer at first.
             isStandardModeAttr = ((DeviceBrick)systemDevice).ParametersManager.GetModel("Topology").GetConfiguration("System_Current").GetSubConfiguration("Drive_Current").GetParameter("Drive_Identification").GetAttribute("Drive_IsStandardMode");
             SetDriveDevice();
             // Success depends only on whether a drive device is set after SetDriveDevice. The

@@ -29,10 +29,10 @@ namespace ATV32SystemServices.Upload
         private const string UPLOAD_BASIC_DRIVE_SERVICE_ID = "UploadBasicDevice";
 
         /// <summary>
-        /// Id of the drive-side upload service chosen in BeforeRun. It is only assigned when the
-        /// mode attribute was found.
+        /// Id of the drive-side upload service chosen in BeforeRun. It stays UploadDevice when the
+        /// mode attribute is not found.
         /// </summary>
-        private string serviceId;
+        private string serviceId = UPLOAD_DRIVE_SERVICE_ID;
 
         #endregion Constant data
 
