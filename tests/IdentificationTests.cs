@@ -2,6 +2,7 @@ using System.Linq;
 using System.Xml.Linq;
 using ATV32SystemServices.Identification;
 using HostStandIn;
+using ParametersManager.Valorizations;
 using Xunit;
 
 namespace ATV32SystemServices.Tests
@@ -43,6 +44,7 @@ namespace ATV32SystemServices.Tests
         [InlineData("Ui.CreateProjectOnlineAction", "1", true)]
         [InlineData("Ui.CreateProjectOnlineAction", "0", false)]
         [InlineData("Ui.OtherAction", "", false)]
+        [InlineData(null, "", false)]
         public void UpdateTopologyFromPhysicalInDowngradedModeAsksForForwardCompatibility(string currentUC, string answer, bool expected)
         {
             XDocument drive = TestHost.SampleDrive();
@@ -50,7 +52,14 @@ namespace ATV32SystemServices.Tests
             Host host = TestHost.Build(drive, false, answer);
             host.SystemDevice.ParametersManager.GetAttribute(Temp + "Drive_VGP").ChangeFrom(this, 1);
             Extra(host, CommunicationMode + "DowngradedCom|ATB#value").ChangeFrom(this, true);
-            Extra(host, "MDL#Environment|CFG#States|CFG#ApplicativeStates|ATB#CurrentUC").ChangeFrom(this, currentUC);
+            if (currentUC != null)
+            {
+                Extra(host, "MDL#Environment|CFG#States|CFG#ApplicativeStates|ATB#CurrentUC").ChangeFrom(this, currentUC);
+            }
+            else
+            {
+                ((Element)host.SystemDevice.ExtraDataParametersManager.GetElement("MDL#Environment|CFG#States|CFG#ApplicativeStates")).Children.RemoveAll(e => e.Id == "CurrentUC");
+            }
 
             Assert.Equal(new object[] { expected }, host.SystemDevice.ExecuteSynchronousDeviceService("UpdateTopologyFromPhysical"));
             Assert.Equal("V2.7IEXX", Value(host, Temp + "Drive_Displayed Version"));
@@ -90,10 +99,18 @@ namespace ATV32SystemServices.Tests
             Assert.Equal("Error1001", host.FunctionManager.Dialogs.Single().Value[0]);
         }
 
-        [Fact]
-        public void ATypeWithASpaceIsCorrectedOnTheIdentificationRegistersEachTime()
+        [Theory]
+        [InlineData(null)]
+        [InlineData("0x6300 0 0x4154 0x5633 0x3248 0x3037 0x354E 0x3400 0 0")]
+        public void ATypeWithASpaceIsCorrectedOnTheIdentificationRegistersEachTime(string wordsFrom0xD00)
         {
-            Host host = TestHost.Build(DriveWithSpaceInType(2), true, "1\n1\n1\n1\n");
+            XDocument drive = DriveWithSpaceInType(2);
+            if (wordsFrom0xD00 != null)
+            {
+                // The reference after null words: some register values are below 0x1000.
+                drive.Root.Add(new XElement("Registers", new XAttribute("start", "0xD00"), new XAttribute("words", wordsFrom0xD00)));
+            }
+            Host host = TestHost.Build(drive, true, "1\n1\n1\n1\n");
             var identification = host.Drive.Registers.Where(r => r.Key >= 0xCF8 && r.Key <= 0xD09).ToList();
 
             for (int run = 0; run < 2; run++)
@@ -165,20 +182,30 @@ namespace ATV32SystemServices.Tests
             SetCompatibilityWord(drive, 13, driveVgp);
             SetCompatibilityWord(drive, 14, driveLowestVgp);
             Host host = TestHost.Build(drive, false);
+            // An earlier check left the downgraded state.
+            Extra(host, CommunicationMode + "DowngradedCom|ATB#value").ChangeFrom(this, true);
+            Extra(host, CommunicationMode + "DowngradedMode|ATB#value").ChangeFromString(this, "DOWNLOAD_ONLY");
 
             Assert.Equal(new object[] { expected, false }, host.SystemDevice.ExecuteSynchronousDeviceService("CheckPhysicalTopology"));
-            Assert.Equal(mode, CompatibilityState(host)[1]);
+            Assert.Equal(new[] { (mode != "NONE").ToString(), mode }, CompatibilityState(host).Take(2));
             Assert.Equal(error, host.FunctionManager.Dialogs.Select(d => (string)d.Value[0]).SingleOrDefault());
             Assert.True(error == null || ((string)host.FunctionManager.Dialogs.Single().Value[1]).Length > 0);
         }
 
-        [Fact]
-        public void GetDriveVersionFormatsWordTwoOfTheIdentification()
+        [Theory]
+        [InlineData(null, "V2.7IE00")]
+        [InlineData("0x0020 0x0000", "")]
+        public void GetDriveVersionFormatsWordTwoOfTheIdentification(string words, string version)
         {
-            Host host = TestHost.Build();
+            XDocument drive = TestHost.SampleDrive();
+            if (words != null)
+            {
+                SetObject(drive, "0x80", words);
+            }
+            Host host = TestHost.Build(drive);
             host.Drive.Connect();
 
-            Assert.Equal("V2.7IE00", new IdentificationTools(host.SystemDevice, "test").GetDriveVersion());
+            Assert.Equal(version, new IdentificationTools(host.SystemDevice, "test").GetDriveVersion());
         }
 
         [Theory]

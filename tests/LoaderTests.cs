@@ -161,25 +161,47 @@ namespace ATV32SystemServices.Tests
             Assert.Equal("0", Value(host, Current + "Drive_PN0"));
         }
 
-        [Fact]
-        public void ExportLoaderDataIsRefusedByADeviceThatCannotExport()
+        [Theory]
+        [InlineData("DeviceCanExportService", false)]
+        [InlineData("DeviceCanExportService", true)]
+        [InlineData("DeviceAfterExportService", true)]
+        public void ExportLoaderDataIsRefusedByADeviceThatCannotExport(string service, bool nested)
         {
             Host host = TestHost.Build();
-            host.DriveDevice.RegisterService(new Answer("DeviceCanExportService", host.DriveDevice, false));
+            Refusing(host, service, nested);
 
-            Assert.Equal(new object[] { false, string.Empty }, host.SystemDevice.ExecuteSynchronousDeviceService("ExportLoaderData"));
+            object[] reply = host.SystemDevice.ExecuteSynchronousDeviceService("ExportLoaderData");
+
+            Assert.Equal(false, reply[0]);
+            Assert.Equal(service == "DeviceCanExportService", reply[1].Equals(string.Empty));
         }
 
-        [Fact]
-        public void ImportLoaderDataIsRefusedByADeviceThatCannotImport()
+        [Theory]
+        [InlineData("DeviceCanImportService", false)]
+        [InlineData("DeviceCanImportService", true)]
+        [InlineData("DeviceAfterImportService", true)]
+        public void ImportLoaderDataIsRefusedByADeviceThatCannotImport(string service, bool nested)
         {
             string loaderFile = (string)TestHost.Build().SystemDevice.ExecuteSynchronousDeviceService("ExportLoaderData")[1];
             Host host = TestHost.Build();
-            host.DriveDevice.RegisterService(new Answer("DeviceCanImportService", host.DriveDevice, false));
+            Refusing(host, service, nested);
             host.DriveDevice.ParametersManager.GetModel("DeviceParameters").SetFileContent("UserMenu.cfg", "V2", new byte[] { 0xFF });
 
             Assert.Equal(false, host.SystemDevice.ExecuteSynchronousDeviceService("ImportLoaderData", loaderFile)[0]);
-            Assert.Equal(new byte[] { 0xFF }, host.DriveDevice.ParametersManager.GetModel("DeviceParameters").GetFileContent("UserMenu.cfg", "V2"));
+            Assert.Equal(service == "DeviceCanImportService" ? new byte[] { 0xFF } : new byte[] { 0xA1, 0xA2, 0xA3, 0xA4 },
+                host.DriveDevice.ParametersManager.GetModel("DeviceParameters").GetFileContent("UserMenu.cfg", "V2"));
+        }
+
+        /// <summary>The drive device, or a board nested in it, answers false to the service.</summary>
+        private static void Refusing(Host host, string service, bool nested)
+        {
+            DeviceBrick device = host.DriveDevice;
+            if (nested)
+            {
+                device = new DeviceBrick();
+                host.DriveDevice.SubDevices.Add("Board", device);
+            }
+            device.RegisterService(new Answer(service, device, false));
         }
 
         /// <summary>A device holding the given files: Configuration.cfg, UserMenu.cfg, then Missing.cfg.</summary>

@@ -192,6 +192,7 @@ namespace ATV32SystemServices.Tests
         [Theory]
         [InlineData("YES", 0)]
         [InlineData("NO", 192)]
+        [InlineData(null, 192)]
         public void UploadSystemPutsTheDriveRamValuesIntoTheModel(string mode, ushort expectedIpc1)
         {
             Host host = TestHost.Build(Sample(d =>
@@ -199,7 +200,7 @@ namespace ATV32SystemServices.Tests
                 Registers(d, "4001").SetAttributeValue("words", "7 1");
                 Registers(d, "4010").SetAttributeValue("words", "0 192 168 1 20");
             }));
-            host.SystemDevice.ParametersManager.GetAttribute(StandardMode).ChangeFrom(this, mode);
+            SetMode(host, mode);
 
             Assert.Equal(new object[] { true }, host.SystemDevice.ExecuteSynchronousDeviceService("UploadSystem"));
             Assert.Equal((ushort)7, RamValue(host, "ADD").AsObject());
@@ -209,16 +210,30 @@ namespace ATV32SystemServices.Tests
         [Theory]
         [InlineData("YES", 0)]
         [InlineData("NO", 192)]
+        [InlineData(null, 192)]
         public void DownloadSystemPutsTheModelValuesIntoTheDrive(string mode, ushort expectedIpc1)
         {
             Host host = TestHost.Build();
-            host.SystemDevice.ParametersManager.GetAttribute(StandardMode).ChangeFrom(this, mode);
+            SetMode(host, mode);
             RamValue(host, "ADD").ChangeFrom(this, 7);
             RamValue(host, "IPC1").ChangeFrom(this, 192);
 
             Assert.Equal(new object[] { true }, host.SystemDevice.ExecuteSynchronousDeviceService("DownloadSystem"));
             Assert.Equal((ushort)7, host.Drive.Registers[4001]);
             Assert.Equal(expectedIpc1, host.Drive.Registers[4011]);
+        }
+
+        /// <summary>Sets the drive's standard mode, or takes the attribute out of the topology for null.</summary>
+        private void SetMode(Host host, string mode)
+        {
+            if (mode != null)
+            {
+                host.SystemDevice.ParametersManager.GetAttribute(StandardMode).ChangeFrom(this, mode);
+            }
+            else
+            {
+                ((Element)host.SystemDevice.ParametersManager.GetElement(StandardMode.Remove(StandardMode.LastIndexOf('|')))).Children.RemoveAll(e => e.Id == "Drive_IsStandardMode");
+            }
         }
 
         private static object[] Check(Host host, string operation)

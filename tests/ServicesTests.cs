@@ -75,16 +75,18 @@ namespace ATV32SystemServices.Tests
             Assert.Contains(new[] { "Drive_Firmware Version", "V2.7IEXX" }, table);
         }
 
-        [Fact]
-        public void GetControlParametersPutsTheTagCutTo16InTheXml()
+        [Theory]
+        [InlineData("ABCDEFGHIJKLMNOPQR", "ABCDEFGHIJKLMNOP")]
+        [InlineData("Tom's <A&B>", "Tom's <A&B>")]
+        public void GetControlParametersPutsTheTagCutTo16InTheXml(string tag, string value)
         {
             Host host = TestHost.Build();
-            host.SystemDevice.ExtraDataParametersManager.GetAttribute("MDL#Environment|CFG#ProjectInformation|ATB#DtmTag").ChangeFromString(this, "ABCDEFGHIJKLMNOPQR");
+            host.SystemDevice.ExtraDataParametersManager.GetAttribute("MDL#Environment|CFG#ProjectInformation|ATB#DtmTag").ChangeFromString(this, tag);
 
             XDocument xml = XDocument.Parse((string)host.SystemDevice.ExecuteSynchronousDeviceService("GetControlParameters")[0]);
 
             string[] ids = { "DeviceName", "AddressMode", "EtherNetMode" };
-            Assert.Equal(new[] { "ABCDEFGHIJKLMNOP", "ABCDEFGHIJKLMNOP", "ABCDEFGHIJKLMNOP" },
+            Assert.Equal(new[] { value, value, value },
                 ids.Select(id => (string)xml.Descendants("Parameter").Single(p => (string)p.Attribute("id") == id).Attribute("value")));
         }
 
