@@ -218,7 +218,7 @@ namespace ATV32SystemServices.Common
                 {
                     // The dialog must return an object[] whose first element is a ResultDialogBox,
                     // or this cast throws.
-                    DriveInFaultAskToContinueDialogBox.ResultDialogBox method = (DriveInFaultAskToContinueDialogBox.ResultDialogBox)((object[])systemDevice.functionManager.DisplayComplexDialogBox("DriveInFaultAskToContinueDialogBox", new object[0]))[0];
+                    DriveInFaultAskToContinueDialogBox.ResultDialogBox method = (DriveInFaultAskToContinueDialogBox.ResultDialogBox)systemDevice.functionManager.DisplayComplexDialogBox("DriveInFaultAskToContinueDialogBox", new object[0])[0];
                     if (method == DriveInFaultAskToContinueDialogBox.ResultDialogBox.Stop)
                     {
                         result = false;
@@ -441,7 +441,7 @@ namespace ATV32SystemServices.Common
                                         string data = sb.ToString();
                                         this.protocolsManager.SetUserConnectionInfo(data);
                                         kernel.ServicesManager.NotifyEvent("OnParameterChanged", "<OnParameterChanged/>");
-                                        this.UpdateAddressInfoToFdt(configuredIp.ToString());
+                                        this.UpdateAddressInfoToFdt(configuredIp);
                                     }
                                 }
                             }
@@ -529,7 +529,7 @@ namespace ATV32SystemServices.Common
             {
                 try
                 {
-                    object[] response = ((SystemDeviceBrick)systemDevice).ProtocolsManager.ExecuteCommunicationService(_ReadObjectCommunicationServiceId, 7121u, (byte)0x01, (byte)0x02, (byte)0x01, (byte)0x00, ACTION_ID);
+                    object[] response = systemDevice.ProtocolsManager.ExecuteCommunicationService(_ReadObjectCommunicationServiceId, 7121u, (byte)0x01, (byte)0x02, (byte)0x01, (byte)0x00, ACTION_ID);
                     if ((response != null) && (response.Length == 2))
                     {
                         flag = (bool)response[0];

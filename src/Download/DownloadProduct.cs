@@ -91,7 +91,7 @@ namespace ATV32SystemServices.Download
             tranferSuceeded = false;
             if (driveDevice.SynchronousServiceExists(serviceId) && driveDevice.InitSynchronousDeviceService(serviceId, null))
             {
-                object[] result = (object[])driveDevice.ExecuteSynchronousDeviceService(serviceId, null);
+                object[] result = driveDevice.ExecuteSynchronousDeviceService(serviceId, null);
 
                 if (result != null && result.Length != 0)
                 {

@@ -76,7 +76,7 @@ namespace ATV32SystemServices.Export
             bool result = true;
             // Every sub-device is queried, even after a refusal, because &= evaluates each call.
             // One false makes the whole result false.
-            foreach (IDeviceBrick device in ((DeviceBrick)systemDevice).SubDevices.Values)
+            foreach (IDeviceBrick device in systemDevice.SubDevices.Values)
             {
                 result &= CanExportDevice(device, arguments);
             }
@@ -112,7 +112,7 @@ namespace ATV32SystemServices.Export
         private bool AfterExport(object[] arguments)
         {
             bool result = true;
-            foreach (IDeviceBrick device in ((DeviceBrick)systemDevice).SubDevices.Values)
+            foreach (IDeviceBrick device in systemDevice.SubDevices.Values)
             {
                 result &= AfterExportDevice(device, arguments);
             }

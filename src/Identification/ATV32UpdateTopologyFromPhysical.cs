@@ -325,7 +325,7 @@ namespace ATV32SystemServices.Identification
             IAttribute MPTSValue;
             // Sent through the system device brick taken from the kernel, with the object number,
             // address, total size, object count, port and action, in that order.
-            object[] response = ((DeviceBrick)kernel.ElementsProvider.GetElement<SystemDeviceBrick>(kernel.DomainId + "#" + systemDevicePath)).ProtocolsManager.ExecuteCommunicationService(readObjectCommunicationServiceId,
+            object[] response = kernel.ElementsProvider.GetElement<SystemDeviceBrick>(kernel.DomainId + "#" + systemDevicePath).ProtocolsManager.ExecuteCommunicationService(readObjectCommunicationServiceId,
                                         new object[] { (uint)0x25A7, destinationAddress, totalObjectsSize, nbObject, portId, readMotorReferenceActionId });
 
             // If the service processing succeeded
@@ -339,7 +339,7 @@ namespace ATV32SystemServices.Identification
                 // 0x2C} gives 300.
                 if (MPTSValue != null && objectValue != null && objectValue.Length == 2)
                 {
-                    result = ((IAttribute)MPTSValue).ChangeFrom(this, (objectValue[0] << 8) + objectValue[1]);
+                    result = MPTSValue.ChangeFrom(this, (objectValue[0] << 8) + objectValue[1]);
                 }
             }
             return result;
@@ -359,7 +359,7 @@ namespace ATV32SystemServices.Identification
                         this.parametersManager.GetAttribute(
                         pathOfDriveIdentification + attributeName);
             if (currentAttribute != null)
-                result = ((IAttribute)currentAttribute).AsString();
+                result = currentAttribute.AsString();
 
             return result;
         }
@@ -377,8 +377,8 @@ namespace ATV32SystemServices.Identification
             // A missing DowngradedCom attribute makes AsBoolean below throw
             // NullReferenceException.
             ParametersManager.Architecture.ParametersManagerBrick extraDataPM = kernel.ElementsProvider.GetElement<ParametersManager.Architecture.ParametersManagerBrick>(EXTRADATAPM);
-            IAttribute currentState = (IAttribute)((ParametersManager.Architecture.ParametersManagerBrick)extraDataPM).GetElement(DOWNGRADEDCOMPATH);
-            IAttribute firmwareCompat = (IAttribute)((ParametersManager.Architecture.ParametersManagerBrick)extraDataPM).GetElement(currentUCPath);
+            IAttribute currentState = (IAttribute)extraDataPM.GetElement(DOWNGRADEDCOMPATH);
+            IAttribute firmwareCompat = (IAttribute)extraDataPM.GetElement(currentUCPath);
             //if the compatibility mode is activated
             bool compatibilityMode = currentState.AsBoolean();
 

@@ -382,11 +382,11 @@ namespace ATV32SystemServices.Identification
         {
             if (this.kernel != null)
             {
-                this.functionManager = this.kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(string.Format(CheckForIdentificationParameters.cFunctionManagerBrickPath, (object)this.kernel.DomainId));
+                this.functionManager = this.kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(string.Format(cFunctionManagerBrickPath, this.kernel.DomainId));
             }
             if (this.functionManager != null)
             {
-                this.functionManager.DisplayComplexDialogBoxNoBorder("ErrorMessageDisplayPanel", new object[1] { (object)errorCode });
+                this.functionManager.DisplayComplexDialogBoxNoBorder("ErrorMessageDisplayPanel", new object[] { errorCode });
             }
         }
         /// <summary>
@@ -442,7 +442,7 @@ namespace ATV32SystemServices.Identification
                 foreach (char character in ichar)
                 {
                     int value = character;
-                    hex += String.Format("{0:x2}", (uint)System.Convert.ToUInt32(value.ToString()));
+                    hex += String.Format("{0:x2}", System.Convert.ToUInt32(value.ToString()));
                 }
             }
             return hex;
@@ -515,12 +515,12 @@ namespace ATV32SystemServices.Identification
         }
         private byte GetLeastSignificantByte(ushort code)
         {
-            return (byte)((uint)code & (uint)byte.MaxValue);
+            return (byte)(code & byte.MaxValue);
         }
         private byte GetMostSignificantByte(ushort code)
         {
             // For 0x5450 this gives 0x54, and the low byte below gives 0x50.
-            return (byte)((int)(byte)((int)code >> 8) & (int)byte.MaxValue);
+            return (byte)((code >> 8) & byte.MaxValue);
         }
     }
 }

@@ -184,11 +184,11 @@ namespace ATV32SystemServices.Identification
             {
                 if (this.kernel != null)
                 {
-                    this.functionManager = this.kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(string.Format(CheckPhysicalReference.cFunctionManagerBrickPath, (object)this.kernel.DomainId));
+                    this.functionManager = this.kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(string.Format(cFunctionManagerBrickPath, this.kernel.DomainId));
                 }
                 if (this.functionManager != null)
                 {
-                    this.functionManager.DisplayComplexDialogBoxNoBorder("ErrorMessageDisplayPanel", new object[1] { (object)"Error1019" });
+                    this.functionManager.DisplayComplexDialogBoxNoBorder("ErrorMessageDisplayPanel", new object[] { "Error1019" });
                 }
             }
             finally
@@ -297,7 +297,7 @@ namespace ATV32SystemServices.Identification
             bool executionResult = base.BeforeExecute();
             if (this.kernel != null)
             {
-                this.functionManager = this.kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(string.Format(CheckPhysicalReference.cFunctionManagerBrickPath, (object)this.kernel.DomainId));
+                this.functionManager = this.kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(string.Format(cFunctionManagerBrickPath, this.kernel.DomainId));
             }
             return executionResult;
         }

@@ -165,11 +165,11 @@ namespace ATV32SystemServices.Identification
                 result = false;
                 if (this.kernel != null)
                 {
-                    this.functionManager = this.kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(string.Format(CheckPhysicalTopology.cFunctionManagerBrickPath, (object)this.kernel.DomainId));
+                    this.functionManager = this.kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(string.Format(cFunctionManagerBrickPath, this.kernel.DomainId));
                 }
                 if (this.functionManager != null)
                 {
-                    this.functionManager.DisplayComplexDialogBoxNoBorder("ErrorMessageDisplayPanel", new object[1] { (object)"Error1001" });
+                    this.functionManager.DisplayComplexDialogBoxNoBorder("ErrorMessageDisplayPanel", new object[] { "Error1001" });
                 }
             }
             return new object[] { result, modeIsConnectedMode };
@@ -236,7 +236,7 @@ namespace ATV32SystemServices.Identification
         {
             bool res = true;
             ushort[] intArray = {0,1,2,3,8,15};
-            for (byte i = (byte)0; i < 6; i++)
+            for (byte i = 0; i < 6; i++)
             {
                 if (deviceCompatData[intArray[i]] != driveCompatData[intArray[i]])
                 {
@@ -289,11 +289,11 @@ namespace ATV32SystemServices.Identification
             {
                 if (this.kernel != null)
                 {
-                    this.functionManager = this.kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(string.Format(CheckPhysicalTopology.cFunctionManagerBrickPath, (object)this.kernel.DomainId));
+                    this.functionManager = this.kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(string.Format(cFunctionManagerBrickPath, this.kernel.DomainId));
                 }
                 if (this.functionManager != null)
                 {
-                    this.functionManager.DisplayComplexDialogBoxNoBorder("ErrorMessageDisplayPanel", new object[2] { (object)"Error1014", ATV32SystemServices.Properties.Resources.ZALLANEXWEBSITEDOWNLOADLINK });
+                    this.functionManager.DisplayComplexDialogBoxNoBorder("ErrorMessageDisplayPanel", new object[] { "Error1014", ATV32SystemServices.Properties.Resources.ZALLANEXWEBSITEDOWNLOADLINK });
                 }
             }
             return res;

@@ -89,7 +89,7 @@ namespace ATV32SystemServices.Import
         {
             if (systemDevice != null)
             {
-                IAttribute driveIsStandartMode = ((DeviceBrick)systemDevice).ParametersManager.GetModel("Topology").GetConfiguration("System_Temp").GetSubConfiguration("Drive_Temp").GetParameter("Drive_Identification").GetAttribute("Drive_IsStandardMode");
+                IAttribute driveIsStandartMode = systemDevice.ParametersManager.GetModel("Topology").GetConfiguration("System_Temp").GetSubConfiguration("Drive_Temp").GetParameter("Drive_Identification").GetAttribute("Drive_IsStandardMode");
                 // Only an empty value is replaced with NO. A value already present in the
                 // temporary topology is kept, and a missing attribute is ignored.
                 if (driveIsStandartMode != null && driveIsStandartMode.AsString() == string.Empty)
@@ -147,7 +147,7 @@ namespace ATV32SystemServices.Import
                     // The reply array is replaced by the LoaderConfigureDevices reply, which in
                     // the shown service is a single true, so the empty-string slot is dropped on
                     // this path.
-                    results = ((DeviceBrick)systemDevice).ExecuteSynchronousDeviceService(LOADER_CONFIGURE_DEVICES_SERVICE_ID, imDevice);
+                    results = systemDevice.ExecuteSynchronousDeviceService(LOADER_CONFIGURE_DEVICES_SERVICE_ID, imDevice);
                     bool allResults = (bool)results[0];
                     // The &= here does not short-circuit, so the after-import services run even if
                     // configuring reported false.
@@ -169,7 +169,7 @@ namespace ATV32SystemServices.Import
         {
             bool result = true;
 
-            foreach (IDeviceBrick device in ((DeviceBrick)systemDevice).SubDevices.Values)
+            foreach (IDeviceBrick device in systemDevice.SubDevices.Values)
             {
                 // Each sub-device is checked. Because &= evaluates every call, a single refusal
                 // makes the whole check false without skipping the rest.
@@ -208,7 +208,7 @@ namespace ATV32SystemServices.Import
         private bool AfterImport(object[] arguments)
         {
             bool result = true;
-            foreach (IDeviceBrick device in ((DeviceBrick)systemDevice).SubDevices.Values)
+            foreach (IDeviceBrick device in systemDevice.SubDevices.Values)
             {
                 result &= AfterImportDevice(device, arguments);
             }

@@ -109,7 +109,7 @@ namespace ATV32SystemServices.Loader
             // The first element of the service reply is taken as the compatibility string. On
             // import, LoaderSetTopology decodes it with HexaStringToByteArray into one 16-bit
             // value per compatibility attribute.
-            deviceStructureExport.CompatibilityData = (string)((object[])this.systemDevice.ExecuteSynchronousDeviceService(_GetCompatData))[0];
+            deviceStructureExport.CompatibilityData = (string)this.systemDevice.ExecuteSynchronousDeviceService(_GetCompatData)[0];
 
             deviceStructureExport.Configuration.Add(configFiles);
 

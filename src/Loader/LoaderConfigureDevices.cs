@@ -64,7 +64,7 @@ namespace ATV32SystemServices.Loader
             // chosen sub-device whatever DeviceID or Slot the structure carries.
             DeviceStructure imDevice = (DeviceStructure)arguments[0];
             IModel deviceModel = device.ParametersManager.GetModel(_ConfigModelId);
-            IATV32ParametersManagerPort deviceParameterManager = ((DeviceBrick)device).ParametersManager as IATV32ParametersManagerPort;
+            IATV32ParametersManagerPort deviceParameterManager = device.ParametersManager as IATV32ParametersManagerPort;
             // Consistency stays disabled across every SetFileContent call and is enabled again
             // only after the last file is written.
             deviceParameterManager.DisableConsistency();

@@ -71,7 +71,7 @@ namespace ATV32SystemServices.Upload
             : base(serviceId, serviceOwner)
         {
             // The owner is kept typed as SystemDeviceBrick so that BeforeRun can reach its
-            // parameter manager through a DeviceBrick cast.
+            // parameter manager.
             systemDevice = serviceOwner;
             driveDeviceServiceId = driveServiceId;
         }
@@ -90,7 +90,7 @@ namespace ATV32SystemServices.Upload
             // Walks Topology, System_Current, Drive_Current and Drive_Identification down to the
             // live mode attribute. When the result is null, derived code keeps its earlier choice,
             // the full transfer at first.
-            isStandardModeAttr = ((DeviceBrick)systemDevice).ParametersManager.GetModel("Topology").GetConfiguration("System_Current").GetSubConfiguration("Drive_Current").GetParameter("Drive_Identification").GetAttribute("Drive_IsStandardMode");
+            isStandardModeAttr = systemDevice.ParametersManager.GetModel("Topology").GetConfiguration("System_Current").GetSubConfiguration("Drive_Current").GetParameter("Drive_Identification").GetAttribute("Drive_IsStandardMode");
             SetDriveDevice();
             // Success depends only on whether a drive device is set after SetDriveDevice. The
             // attribute lookup above does not affect it.

@@ -105,7 +105,7 @@ namespace ATV32SystemServices.Upload
             // initialisation returned true. Either failure leaves tranferSuceeded false.
             if (driveDevice.SynchronousServiceExists(serviceId) && driveDevice.InitSynchronousDeviceService(serviceId, null))
             {
-                object[] objs = (object[])driveDevice.ExecuteSynchronousDeviceService(serviceId, null);
+                object[] objs = driveDevice.ExecuteSynchronousDeviceService(serviceId, null);
                 // A null or empty reply also leaves the result false. Otherwise the first element
                 // must be a boolean, and it becomes the transfer outcome.
                 if (objs != null && objs.Length > 0)
