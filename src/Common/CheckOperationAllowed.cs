@@ -588,26 +588,21 @@ namespace ATV32SystemServices.Common
             byte rightMostByte = intToByte[1];
 
             // Convert the two bytes to a single integer.
-            var convertedInt = (int)((leftMostByte << 8) + rightMostByte);
-            return convertedInt;
+            return (leftMostByte << 8) + rightMostByte;
         }
         /// <summary>
         /// Low 8 bits, for example 0x1F40 gives 0x40.
         /// </summary>
         private byte GetLeastSignificantByte(ushort code)
         {
-            int codeInt = (int)code;
-            byte b = (byte)(codeInt & 0xFF);
-            return b;
+            return (byte)(code & 0xFF);
         }
         /// <summary>
         /// High 8 bits, for example 0x1F40 gives 0x1F.
         /// </summary>
         private byte GetMostSignificantByte(ushort code)
         {
-            int codeInt = (int)code;
-            byte b = (byte)((codeInt >> 8) & 0xFF);
-            return b;
+            return (byte)((code >> 8) & 0xFF);
         }
         
         /// <summary>
@@ -615,16 +610,7 @@ namespace ATV32SystemServices.Common
         /// </summary>
         private bool GetBoolean(uint mask, uint value)
         {
-            bool flag;
-            if ((value & mask) != 0)
-            {
-                flag = true;
-            }
-            else
-            {
-                flag = false;
-            }
-            return flag;
+            return (value & mask) != 0;
         }
     }
 }

@@ -253,10 +253,9 @@ namespace ATV32SystemServices.Identification
         public override bool UpdateTopologyData(object[] updateTopoArguments)
         {
             bool result = false;
-            object[] connectionResult = null;
             // Disconnect runs in the finally block only when the connect status was true. A failed
             // connect is never followed by a disconnect.
-            connectionResult = protocolsManager.Connect();
+            object[] connectionResult = protocolsManager.Connect();
             // When the topology does not match, writes go to Drive_Temp, otherwise to
             // Drive_Current. The same flag decides whether the reference and VGP are overwritten.
             bool refreshTopologyData = !IsTopologyMatch;

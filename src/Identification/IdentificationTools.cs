@@ -319,8 +319,7 @@ namespace ATV32SystemServices.Identification
         /// <returns>The word</returns>
         protected static UInt16 GetWord(byte firstByte, byte secondByte)
         {
-            UInt16 result = (UInt16)(((firstByte) << 8) | (secondByte));
-            return result;
+            return (UInt16)((firstByte << 8) | secondByte);
         }
 
 
