@@ -114,7 +114,7 @@ namespace ATV32SystemServices.Common
                             // Download uses the same fault check, and is also refused while the
                             // motor runs, current is injected or a function block runs, even after
                             // the user chose to continue past a fault.
-                            case "Download":
+                            case DOWNLOAD_OPERATION:
                                 if (!ReadDriveStatus() || !ReadLFTParameter())
                                 {
                                     if (functionsManagerBrick != null)

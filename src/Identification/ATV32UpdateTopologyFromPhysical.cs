@@ -270,7 +270,7 @@ namespace ATV32SystemServices.Identification
                 try
                 {
                     object[] getObjectResult = protocolsManager.ExecuteCommunicationService(GET_OBJECT_LIST,
-                                    new object[] { (byte)0x01, (byte)0x00, ACTION_ID, (byte)1 });
+                                    new object[] { SYSTEM_DEVICE_ADD, PORT_ID, ACTION_ID, (byte)1 });
 
                     // Check if the result is array of object
                     if (getObjectResult != null && getObjectResult.Length == 2 &&

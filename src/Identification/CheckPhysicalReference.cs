@@ -227,7 +227,7 @@ namespace ATV32SystemServices.Identification
             ushort driveState = 0;
             string driveStateString=string.Empty;
             // The register addresses run from 0xCF8 to 0xD09.
-            for (int addressCounter = 0; addressCounter < 18; addressCounter++)
+            for (int addressCounter = 0; addressCounter < nbRegisters; addressCounter++)
             {
                 addresses[addressCounter] = pcnaddrBeginsAt;
                 ++pcnaddrBeginsAt;
@@ -239,7 +239,7 @@ namespace ATV32SystemServices.Identification
                 {
                     // If this read fails, driveStateString stays empty and the rewrite service
                     // rejects it as not RDY/NST.
-                    object[] resultForDriveState = this.deviceBrick.ProtocolsManager.ExecuteCommunicationService("IocReadObject", new object[6] { (uint)0xCA8, SYSTEM_DEVICE_ADD, (byte)2, (byte)1, (byte)0, CheckPhysicalReference.SERVICE_ID });
+                    object[] resultForDriveState = this.deviceBrick.ProtocolsManager.ExecuteCommunicationService("IocReadObject", new object[6] { (uint)0xCA8, SYSTEM_DEVICE_ADD, (byte)2, (byte)1, PORT_ID, CheckPhysicalReference.SERVICE_ID });
                     if (resultForDriveState != null && resultForDriveState.Length == 2 && (bool)resultForDriveState[0])
                     {
                         // The state is taken from the second byte of the reply. Value 2 maps to
