@@ -62,7 +62,7 @@ namespace ATV32SystemServices.Common
             // Starts as false, so every path that fails to connect or read the drive reports the
             // operation as not allowed.
             object[] result = new object[] {false};
-            bool power = false;
+            bool allowed = false;
             string operation = (string) arguments[0];
             // The brick may be null. Every error dialog below checks for that, so a missing brick
             // only hides the message and the refusal still stands.
@@ -103,11 +103,11 @@ namespace ATV32SystemServices.Common
                                     {
                                         functionsManagerBrick.DisplayComplexDialogBoxNoBorder("ErrorMessageDisplayPanel", "Error1001");
                                     }
-                                    power = false;
+                                    allowed = false;
                                 }
                                 else
                                 {
-                                    power = CheckDriveInFault(operation);
+                                    allowed = CheckDriveInFault(operation);
                                 }
                                 break;
 
@@ -121,12 +121,12 @@ namespace ATV32SystemServices.Common
                                     {
                                         functionsManagerBrick.DisplayComplexDialogBoxNoBorder("ErrorMessageDisplayPanel", "Error1001");
                                     }
-                                    power = false;
+                                    allowed = false;
                                 }
                                 else
                                 {
-                                    power = CheckDriveInFault(operation);
-                                    if (power && (this.isMotorRunning || this.isCurrentInjected || this.isFunctionBlockRunning))
+                                    allowed = CheckDriveInFault(operation);
+                                    if (allowed && (this.isMotorRunning || this.isCurrentInjected || this.isFunctionBlockRunning))
                                     {
                                         // When the protocol is in timeout no message is shown, but
                                         // the download is still refused.
@@ -134,14 +134,14 @@ namespace ATV32SystemServices.Common
                                         {
                                             functionsManagerBrick.DisplayComplexDialogBoxNoBorder("ErrorMessageDisplayPanel", "Error1031");
                                         }
-                                        power = false;
+                                        allowed = false;
                                     }
                                 }
                                 break;
 
                             // An unknown operation still connects and disconnects, and is refused.
                             default:
-                                power = false;
+                                allowed = false;
                                 break;
                         }
                     }
@@ -154,8 +154,8 @@ namespace ATV32SystemServices.Common
                 {
                     functionsManagerBrick.DisplayComplexDialogBoxNoBorder("ErrorMessageDisplayPanel", "Error1001");
                 }
-                // Also reached when Connect reported failure, and power is still false then.
-                result[0] = power;
+                // Also reached when Connect reported failure, and allowed is still false then.
+                result[0] = allowed;
             }
             else if (functionsManagerBrick != null)
             {
@@ -218,12 +218,12 @@ namespace ATV32SystemServices.Common
                 {
                     // The dialog must return an object[] whose first element is a ResultDialogBox,
                     // or this cast throws.
-                    DriveInFaultAskToContinueDialogBox.ResultDialogBox method = (DriveInFaultAskToContinueDialogBox.ResultDialogBox)systemDevice.functionManager.DisplayComplexDialogBox("DriveInFaultAskToContinueDialogBox", new object[0])[0];
-                    if (method == DriveInFaultAskToContinueDialogBox.ResultDialogBox.Stop)
+                    DriveInFaultAskToContinueDialogBox.ResultDialogBox choice = (DriveInFaultAskToContinueDialogBox.ResultDialogBox)systemDevice.functionManager.DisplayComplexDialogBox("DriveInFaultAskToContinueDialogBox", new object[0])[0];
+                    if (choice == DriveInFaultAskToContinueDialogBox.ResultDialogBox.Stop)
                     {
                         result = false;
                     }
-                    else if (method == DriveInFaultAskToContinueDialogBox.ResultDialogBox.ResetToFactorySettings)
+                    else if (choice == DriveInFaultAskToContinueDialogBox.ResultDialogBox.ResetToFactorySettings)
                     {
                         // Here the outcome depends on the factory reset write. Any choice other
                         // than Stop or reset leaves result true.
@@ -239,7 +239,7 @@ namespace ATV32SystemServices.Common
             // Bit masks on the status word: 4 gives motor running, 8 gives current injected, 0x20
             // gives drive fault. For example, status 0x24 means running and in fault, with no
             // current injected.
-            uint mask = 4;
+            uint motorRunningMask = 4;
             uint currentInjectedMask = 8;
             uint driveFaultMask = 0x20;
             bool flag = false;
@@ -258,7 +258,7 @@ namespace ATV32SystemServices.Common
                         if ((statusValues != null) && (statusValues.Length == 2))
                         {
                             uint uintValue = (uint)statusValues[0];
-                            isMotorRunning = GetBoolean(mask, uintValue);
+                            isMotorRunning = GetBoolean(motorRunningMask, uintValue);
                             isCurrentInjected = GetBoolean(currentInjectedMask, uintValue);
                             isDriveInFault = GetBoolean(driveFaultMask, uintValue);
                             // The function block state is read only when there is exactly one
@@ -304,13 +304,13 @@ namespace ATV32SystemServices.Common
 
         private void UpdateAddressInfoToFdt(string addressValue)
         {
-            IAttribute addingressUsedByDtmAttribute = this.systemDevice.extraDataParametersManager.GetAttribute("MDL#Environment|CFG#States|CFG#ApplicativeStates|ATB#AddressUsedByDTM");
-            if (addingressUsedByDtmAttribute != null)
+            IAttribute addressUsedByDtmAttribute = this.systemDevice.extraDataParametersManager.GetAttribute("MDL#Environment|CFG#States|CFG#ApplicativeStates|ATB#AddressUsedByDTM");
+            if (addressUsedByDtmAttribute != null)
             {
                 // Writing empty first makes the final write a change even when the address equals
                 // the current value.
-                addingressUsedByDtmAttribute.ChangeFrom(this, string.Empty);
-                addingressUsedByDtmAttribute.ChangeFrom(this, addressValue);                
+                addressUsedByDtmAttribute.ChangeFrom(this, string.Empty);
+                addressUsedByDtmAttribute.ChangeFrom(this, addressValue);                
             }
         }
 
@@ -504,10 +504,10 @@ namespace ATV32SystemServices.Common
         {
             comDeviceName = string.Empty;
             dtmDeviceName = string.Empty;
-            var drivefreferenceAttribute = this.systemDevice.ParametersManager.GetAttribute("MDL#Topology|CFG#System_Current|CFG#Drive_Current|PRM#Drive_Identification|ATB#Drive_Reference");
-            if (drivefreferenceAttribute != null)
+            var driveReferenceAttribute = this.systemDevice.ParametersManager.GetAttribute("MDL#Topology|CFG#System_Current|CFG#Drive_Current|PRM#Drive_Identification|ATB#Drive_Reference");
+            if (driveReferenceAttribute != null)
             {
-                dtmDeviceName = drivefreferenceAttribute.AsString();
+                dtmDeviceName = driveReferenceAttribute.AsString();
             }
 
             var scanInfoAttribute = this.systemDevice.extraDataParametersManager.GetAttribute("MDL#Environment|CFG#States|CFG#ApplicativeStates|ATB#DtmScanInfo");

@@ -453,12 +453,12 @@ namespace ATV32SystemServices.Identification
             {
                 // Assumes the supported values are a List<string>; any other type throws
                 // InvalidCastException.
-                List<string> views = (List<string>)currentAttributeList.AsObject();
+                List<string> supportedValues = (List<string>)currentAttributeList.AsObject();
 
-                foreach (string key in views)
+                foreach (string supportedValue in supportedValues)
                 {
                     // An entry that fails to parse yields 0, so it can never raise the maximum.
-                    UInt16.TryParse(key, out currentSupportedVGP);
+                    UInt16.TryParse(supportedValue, out currentSupportedVGP);
                     if (currentSupportedVGP > maxValueVGPSupported)
                     {
                         maxValueVGPSupported = currentSupportedVGP;

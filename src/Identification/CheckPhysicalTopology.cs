@@ -235,10 +235,10 @@ namespace ATV32SystemServices.Identification
         private bool TestCompatibilityData(ushort[] deviceCompatData, ushort[] driveCompatData)
         {
             bool res = true;
-            ushort[] intArray = {0,1,2,3,8,15};
+            ushort[] comparedWordIndexes = {0,1,2,3,8,15};
             for (byte i = 0; i < 6; i++)
             {
-                if (deviceCompatData[intArray[i]] != driveCompatData[intArray[i]])
+                if (deviceCompatData[comparedWordIndexes[i]] != driveCompatData[comparedWordIndexes[i]])
                 {
                     res = false;
                 }

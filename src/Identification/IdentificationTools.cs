@@ -231,12 +231,12 @@ namespace ATV32SystemServices.Identification
         ///  <returns>The returned firmware version e.g. V1.2IEXX</returns>        
         public string FormatFirmwareVersionToString(UInt16 productVersionCoupled)
         {
-            // vspelsb holds the high byte. Only that byte is printed; the low byte is ignored and
+            // vspemsb holds the high byte. Only that byte is printed; the low byte is ignored and
             // the suffix is the literal "IEXX". Example: 0x1203 gives "V1.2IEXX".
-            byte vspelsb = this.GetMostSignificantByte(productVersionCoupled);
-            byte vspemsb = this.GetLeastSignificantByte(productVersionCoupled);
-            byte vspemsbmsb = (byte)((vspelsb >> 4) & 0x0F);
-            byte vspemsblsb = (byte)(vspelsb & 0x0F);
+            byte vspemsb = this.GetMostSignificantByte(productVersionCoupled);
+            byte vspelsb = this.GetLeastSignificantByte(productVersionCoupled);
+            byte vspemsbmsb = (byte)((vspemsb >> 4) & 0x0F);
+            byte vspemsblsb = (byte)(vspemsb & 0x0F);
 
             return "V" + vspemsbmsb.ToString("X") + "."
                     + vspemsblsb.ToString("X") + "IEXX";
@@ -250,14 +250,14 @@ namespace ATV32SystemServices.Identification
         ///  <returns>The returned firmware version e.g. V1.2IE17</returns>        
         public string FormatVersionToString(UInt16 productVersionCoupled)
         {
-            // vspelsb holds the high byte and vspemsb the low byte. Each nibble prints as one hex
+            // vspemsb holds the high byte and vspelsb the low byte. Each nibble prints as one hex
             // digit. Example: 0x1217 gives "V1.2IE17", and 0xAB05 gives "VA.BIE05".
-            byte vspelsb = this.GetMostSignificantByte(productVersionCoupled);
-            byte vspemsb = this.GetLeastSignificantByte(productVersionCoupled);
-            byte vspemsbmsb = (byte)((vspelsb >> 4) & 0x0F);
-            byte vspemsblsb = (byte)(vspelsb & 0x0F);
-            byte vspelsbmsb = (byte)((vspemsb >> 4) & 0x0F);
-            byte vspelsblsb = (byte)(vspemsb & 0x0F);
+            byte vspemsb = this.GetMostSignificantByte(productVersionCoupled);
+            byte vspelsb = this.GetLeastSignificantByte(productVersionCoupled);
+            byte vspemsbmsb = (byte)((vspemsb >> 4) & 0x0F);
+            byte vspemsblsb = (byte)(vspemsb & 0x0F);
+            byte vspelsbmsb = (byte)((vspelsb >> 4) & 0x0F);
+            byte vspelsblsb = (byte)(vspelsb & 0x0F);
 
 
 

@@ -114,11 +114,11 @@ namespace ATV32SystemServices.Loader
                  * Setting the current IHM UC introduces change to topology model. The topology settings are restored to their original values already in ExportLoaderData
                  */
                 string currentUC = "MDL#Environment|CFG#States|CFG#ApplicativeStates|ATB#CurrentUC";
-                IAttribute currentUAAttr = (IAttribute)this.systemDevice.ExtraDataParametersManager.GetElement(currentUC);
-                string originalUC = currentUAAttr.AsString();
+                IAttribute currentUCAttr = (IAttribute)this.systemDevice.ExtraDataParametersManager.GetElement(currentUC);
+                string originalUC = currentUCAttr.AsString();
                 // CurrentUC is held at LoaderAction while the identification attributes change,
                 // and it is set back to its original text at the end.
-                currentUAAttr.ChangeFromString(this, "LoaderAction");
+                currentUCAttr.ChangeFromString(this, "LoaderAction");
 
                 bool compatibilityMustBeImproved = false;
                 Byte[] driveCompatData = HexaTool.HexaStringToByteArray(importedDeviceStructure.CompatibilityData);
@@ -184,7 +184,7 @@ namespace ATV32SystemServices.Loader
                  }
 
                 // restore the initial value of current UC
-                currentUAAttr.ChangeFromString(this, originalUC);
+                currentUCAttr.ChangeFromString(this, originalUC);
 			}
 			return new object[] { true };
 		}
